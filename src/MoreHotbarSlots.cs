@@ -36,7 +36,7 @@ public class MoreHotbarSlots : BaseUnityPlugin
 
     internal void Unpatch()
     {
-        Harmony?.UnpatchSelf();
+        Harmony?.UnpatchAll(Harmony.Id);
     }
 
     private void Update()
