@@ -125,5 +125,6 @@ public static class Host
         Console.WriteLine($"hands: {Name(PlayerAvatar.instance.heldItem)}");
     }
 
-    private static string Name(ItemEquippable item) => item == null ? "-" : item.GetComponent<ItemAttributes>().instanceName;
+    // The item's instance name, or "-" for none.
+    public static string Name(ItemEquippable item) => item == null ? "-" : item.GetComponent<ItemAttributes>().instanceName;
 }

@@ -39,14 +39,13 @@ internal static class Game
         return output.ToString();
     }
 
-    internal static void Configure(string slotCount, string keys) =>
-        File.WriteAllText(ConfigPath, $"[General]\nSlotCount = {slotCount}\nExtraSlotKeys = {keys}\n");
+    internal static void Configure(string slotCount, string keys, string folder = "") =>
+        File.WriteAllText(Path.Combine(folder, ConfigPath), $"[General]\nSlotCount = {slotCount}\nExtraSlotKeys = {keys}\n");
 
     internal static InventorySpot[] Spots => Inventory.instance.inventorySpots.ToArray();
 
     // The item in a slot by its number, or "-".
-    internal static string Slot(int number) =>
-        Spots[number - 1].CurrentItem is ItemEquippable item ? item.GetComponent<ItemAttributes>().instanceName : "-";
+    internal static string Slot(int number) => Host.Name(Spots[number - 1].CurrentItem);
 
-    internal static string Hands => PlayerAvatar.instance.heldItem?.GetComponent<ItemAttributes>().instanceName ?? "-";
+    internal static string Hands => Host.Name(PlayerAvatar.instance.heldItem);
 }

@@ -20,7 +20,7 @@ public class HotbarTests
     {
         string folder = Directory.CreateTempSubdirectory().FullName;
         Directory.CreateDirectory(Path.Combine(folder, "BepInEx/config"));
-        File.WriteAllText(Path.Combine(folder, Game.ConfigPath), "[General]\nSlotCount = 12\nExtraSlotKeys = 5, F1, nope, , Keypad4\n");
+        Game.Configure("12", "5, F1, nope, , Keypad4", folder);
         ProcessStartInfo start = new("dotnet", [typeof(Host).Assembly.Location]) { WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true };
         using Process example = Process.Start(start)!;
         example.StandardInput.Close();
