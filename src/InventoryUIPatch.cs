@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using HarmonyLib;
 using UnityEngine;
@@ -29,7 +30,7 @@ internal static class InventoryUIPatch
 
         // Includes inactive spots and sorts by index so spots[0] and spots[1] give the row start
         // and spacing.
-        System.Collections.Generic.List<InventorySpot> spots = ui.GetComponentsInChildren<InventorySpot>(true)
+        List<InventorySpot> spots = ui.GetComponentsInChildren<InventorySpot>(true)
             .OrderBy(s => s.inventorySpotIndex)
             .ToList();
 

@@ -18,7 +18,7 @@ public class MoreHotbarSlots : BaseUnityPlugin
         Instance = this;
 
         // Detached and hidden so the plugin object and its Update loop survive scene loads.
-        base.gameObject.transform.parent = null;
+        gameObject.transform.parent = null;
         gameObject.hideFlags = HideFlags.HideAndDontSave;
 
         MoreHotbarSlotsConfig.Bind(Config);
